@@ -1,0 +1,21 @@
+using System.ComponentModel;
+
+namespace RotatePart
+{
+    public partial class RotatePartView
+    {
+        public RotatePartView()
+        {
+            InitializeComponent();
+        }
+
+        private void MetroWindow_Closing(object sender, CancelEventArgs e)
+        {
+            // Saves the last window position on closing, and Save writes it to user settings for
+            // the next session.
+            Properties.Settings.Default.WindowPositionLeft = Left;
+            Properties.Settings.Default.WindowPositionTop = Top;
+            Properties.Settings.Default.Save();
+        }
+    }
+}
