@@ -78,7 +78,7 @@ namespace RotatePart
             string installedVersion = null;
             try
             {
-                var uninstallKey = Registry
+                var uninstallKey = RegistryKey
                     .OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64)
                     .OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
                 var subKeys = uninstallKey.GetSubKeyNames();

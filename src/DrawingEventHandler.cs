@@ -18,6 +18,20 @@ namespace RotatePart
             this.doc = (DrawingDoc)this.document;
         }
 
+        public override bool AttachEventHandlers()
+        {
+            doc.DestroyNotify += OnDestroy;
+            doc.NewSelectionNotify += OnNewSelection;
+            return base.AttachEventHandlers();
+        }
+
+        public override bool DetachEventHandlers()
+        {
+            doc.DestroyNotify -= OnDestroy;
+            doc.NewSelectionNotify -= OnNewSelection;
+            return base.DetachEventHandlers();
+        }
+
         /// <summary>
         /// Removes this handler's event hooks when the drawing is destroyed.
         /// </summary>
