@@ -7,6 +7,11 @@ namespace RotatePart
         public RotatePartView()
         {
             InitializeComponent();
+
+            // Opens where the window was last closed; until then both are NaN, which leaves the
+            // placement to WPF.
+            Left = Properties.Settings.Default.WindowPositionLeft;
+            Top = Properties.Settings.Default.WindowPositionTop;
         }
 
         private void MetroWindow_Closing(object sender, CancelEventArgs e)
