@@ -413,7 +413,7 @@ namespace SolidWorks.Interop.sldworks
         public int AddCommandItem2(string name, int position, string hintString, string toolTip,
             int imageListIndex, string callbackFunction, string enableMethod, int userID, int menuTBOption)
         {
-            Items.Add(new CommandItem(name, callbackFunction, enableMethod, userID, menuTBOption));
+            Items.Add(new CommandItem { Name = name, Callback = callbackFunction, Enable = enableMethod, UserID = userID });
             return Items.Count - 1;
         }
 
@@ -430,20 +430,10 @@ namespace SolidWorks.Interop.sldworks
 
     public class CommandItem
     {
-        public CommandItem(string name, string callback, string enable, int userID, int options)
-        {
-            Name = name;
-            Callback = callback;
-            Enable = enable;
-            UserID = userID;
-            Options = options;
-        }
-
-        public string Name { get; }
-        public string Callback { get; }
-        public string Enable { get; }
-        public int UserID { get; }
-        public int Options { get; }
+        public string Name { get; set; }
+        public string Callback { get; set; }
+        public string Enable { get; set; }
+        public int UserID { get; set; }
     }
 
     /// <summary>The main window, which holds the right-click items added to it.</summary>
@@ -454,26 +444,24 @@ namespace SolidWorks.Interop.sldworks
         public bool AddMenuPopupIcon3(int docType, int selectType, string hintString, int identifier,
             string callbackFunction, string enableMethod, string customNames, object imageList)
         {
-            PopupItems.Add(new PopupItem(docType, selectType, hintString, callbackFunction, enableMethod));
+            PopupItems.Add(new PopupItem
+            {
+                DocType = docType,
+                SelectType = selectType,
+                Name = hintString,
+                Callback = callbackFunction,
+                Enable = enableMethod
+            });
             return true;
         }
     }
 
     public class PopupItem
     {
-        public PopupItem(int docType, int selectType, string name, string callback, string enable)
-        {
-            DocType = docType;
-            SelectType = selectType;
-            Name = name;
-            Callback = callback;
-            Enable = enable;
-        }
-
-        public int DocType { get; }
-        public int SelectType { get; }
-        public string Name { get; }
-        public string Callback { get; }
-        public string Enable { get; }
+        public int DocType { get; set; }
+        public int SelectType { get; set; }
+        public string Name { get; set; }
+        public string Callback { get; set; }
+        public string Enable { get; set; }
     }
 }
