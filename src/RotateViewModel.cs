@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 
 namespace RotatePart
 {
@@ -44,6 +45,9 @@ namespace RotatePart
         private int _windowHeight = 60;
 
         public event EventHandler OnRequestClose;
+
+        // The thread that opens the window owns the ad image and the bound properties.
+        public Dispatcher Dispatcher { get; } = Dispatcher.CurrentDispatcher;
 
         public RotateViewModel(ISldWorks swApp, SwAddin swAddin, string lastFilePath,
             AdContentSettings adContentSettings)
@@ -481,7 +485,8 @@ namespace RotatePart
                 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
             // The continuation runs whether retrieval succeeds or faults, and it runs on a
-            // thread-pool thread. DisplayAdContent does nothing if no window has been opened yet.
+            // thread-pool thread. DisplayAdContent hands the ad to the window's thread, and does
+            // nothing if no window has been opened yet or no content has been fetched.
             Task.Run(() => ContentDelivery.RetrieveContent(this).ContinueWith(task =>
               {
                   DisplayAdContent();
@@ -820,9 +825,9 @@ namespace RotatePart
 
         public void DisplayAdContent()
         {
-            if (rotateViewModel != null)
+            if (rotateViewModel != null && adContent != null)
             {
-                rotateViewModel.SetAdImage(adContent);
+                rotateViewModel.Dispatcher.Invoke(() => rotateViewModel.SetAdImage(adContent));
             }
         }
 
