@@ -108,15 +108,15 @@ namespace RotatePart
         }
 
         /// <summary>
-        /// Joins major, minor and a two-digit patch into one number. "v2.3.7" gives 2307 and
-        /// "2.3.15" gives 2315. A patch of three or more digits becomes 99. The input needs at
-        /// least three dot-separated parts, or indexing throws.
+        /// Joins major, a two-digit minor and a two-digit patch into one number. "v2.3.7" gives
+        /// 20307 and "2.3.15" gives 20315. A patch of three or more digits becomes 99. The input
+        /// needs at least three dot-separated parts, or indexing throws.
         /// </summary>
         private static int GetVersionWithoutPatch(string version)
         {
             var splitVersion = version.Split(new[] { "." }, StringSplitOptions.None);
             var major = splitVersion[0].Replace("v", "");
-            var minor = splitVersion[1];
+            var minor = splitVersion[1].PadLeft(2, Convert.ToChar("0"));
             var patch = splitVersion[2].PadLeft(2, Convert.ToChar("0"));
             if (patch.Length > 2)
             {

@@ -59,7 +59,7 @@ namespace RotatePart.Tests
         }
 
         [Fact]
-        public void InstalledVersionIsFoundByDisplayNameIgnoringCase()
+        public void InstalledVersionIsFoundByDisplayNameAndAnOlderReleaseIsNotAnnounced()
         {
             const string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(uninstall + @"\RotatePartTests"))
@@ -71,6 +71,8 @@ namespace RotatePart.Tests
             {
                 Assert.Equal("2.3.7", CheckVersion.FindInstalledVersion("FLIP IT! tests"));
                 Assert.Null(CheckVersion.FindInstalledVersion("Not Installed"));
+                // A notice would need WPF here and throw, so none is shown for 1.10.0 < 2.3.7.
+                Assert.Null(Record.Exception(() => CheckVersion.NotifyIfNewVersion("Flip It! Tests", "1.10.0")));
             }
             finally
             {
