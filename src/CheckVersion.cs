@@ -30,7 +30,8 @@ namespace RotatePart
 
             HttpResponseMessage response = null;
 
-            // Any request failure leaves response null, so latestVersion stays unchanged.
+            // A request failure leaves response null; either that or an error status leaves
+            // latestVersion unchanged.
             try
             {
                 response = await httpClient.GetAsync(httpClient.BaseAddress.ToString());
@@ -39,7 +40,7 @@ namespace RotatePart
             {
             }
 
-            if (response == null)
+            if (response == null || !response.IsSuccessStatusCode)
             {
                 return null;
             }

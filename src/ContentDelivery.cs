@@ -18,7 +18,8 @@ namespace RotatePart
 
         /// <summary>
         /// Settings are fetched first, then content, and both are stored on swAddin. If the
-        /// settings request fails, the defaults are stored and returned, and no content is fetched.
+        /// settings request fails or replies with an error status, the defaults are stored and
+        /// returned, and no content is fetched.
         /// </summary>
         public static async Task<AdContentSettings> RetrieveContent(SwAddin swAddin)
         {
@@ -33,8 +34,8 @@ namespace RotatePart
 
             // Defaults in case something goes wrong
             var defaultAdContentSettings = new AdContentSettings();
-            // These values are used when the service cannot be reached or returns no settings
-            // entries.
+            // These values are used when the service cannot be reached, replies with an error
+            // status or returns no settings entries.
             defaultAdContentSettings.mainAdInitDelay = 20;
             defaultAdContentSettings.mainAdFrequency = 5;
             defaultAdContentSettings.linkButtonInitDelay = 10;
@@ -50,7 +51,7 @@ namespace RotatePart
             {
             }
 
-            if (response == null)
+            if (response == null || !response.IsSuccessStatusCode)
             {
                 swAddin.adContentSettings = defaultAdContentSettings;
                 return defaultAdContentSettings;
