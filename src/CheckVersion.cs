@@ -85,18 +85,20 @@ namespace RotatePart
                 var subKeys = uninstallKey.GetSubKeyNames();
                 foreach (var appKeyStr in subKeys)
                 {
-                    var appKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
-                        RegistryView.Registry64);
-                    appKey = appKey.OpenSubKey(
-                        $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{appKeyStr}");
-                    var appDisplayNameVal = appKey.GetValue("DisplayName");
-
-                    if (appDisplayNameVal != null &&
-                        appDisplayNameVal.ToString().ToLower() == appName.ToLower())
+                    using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine,
+                        RegistryView.Registry64))
+                    using (var appKey = baseKey.OpenSubKey(
+                        $@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{appKeyStr}"))
                     {
-                        // The first matching entry wins.
-                        installedVersion = appKey.GetValue("DisplayVersion").ToString();
-                        break;
+                        var appDisplayNameVal = appKey.GetValue("DisplayName");
+
+                        if (appDisplayNameVal != null &&
+                            appDisplayNameVal.ToString().ToLower() == appName.ToLower())
+                        {
+                            // The first matching entry wins.
+                            installedVersion = appKey.GetValue("DisplayVersion").ToString();
+                            break;
+                        }
                     }
                 }
             }
