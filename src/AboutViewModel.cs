@@ -42,7 +42,7 @@ namespace RotatePart
             get => _versionNumber;
             // Stores the version with a leading "v", so "2.1.0" reads back as "v2.1.0". Pass the
             // bare number here.
-            set => _versionNumber = "v" + $"{value}";
+            set => _versionNumber = "v" + value;
         }
 
         public string LicenseInfoMessage

@@ -119,8 +119,8 @@ namespace RotatePart
         {
             var splitVersion = version.Split(new[] { "." }, StringSplitOptions.None);
             var major = splitVersion[0].Replace("v", "");
-            var minor = splitVersion[1].PadLeft(2, Convert.ToChar("0"));
-            var patch = splitVersion[2].PadLeft(2, Convert.ToChar("0"));
+            var minor = splitVersion[1].PadLeft(2, '0');
+            var patch = splitVersion[2].PadLeft(2, '0');
             if (patch.Length > 2)
             {
                 patch = "99";

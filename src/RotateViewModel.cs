@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
@@ -277,8 +276,6 @@ namespace RotatePart
 
         public void SetAdImage(List<AdContent> adContent)
         {
-            ImageConverter converter = new ImageConverter();
-
             // An empty list leaves the image, link and visibility unchanged. The list must not be
             // null, because Count is read directly. The image and link are set even when the main
             // ad is not enabled, and this method only ever sets ShowMainAd to true.

@@ -25,7 +25,7 @@ namespace RotatePart
             MathTransform swXform;
             double[] xformData;
 
-            swComp = (Component2)GetSelectedComponent(swApp);
+            swComp = GetSelectedComponent(swApp);
 
             if (swComp == null)
                 return xform;
@@ -45,7 +45,7 @@ namespace RotatePart
         {
             // The active document must be an assembly, or this cast throws.
             AssemblyDoc doc = (AssemblyDoc)swApp.ActiveDoc;
-            Component2 component = (Component2)GetSelectedComponent(swApp);
+            Component2 component = GetSelectedComponent(swApp);
 
             if (component == null)
                 return;
