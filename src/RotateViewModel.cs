@@ -889,10 +889,7 @@ namespace RotatePart
                 state = 0;
             }
 
-            //One is a part
-            //Two is an assembly
-            //Three is a drawing
-            else if (swModelDoc.GetType() != 2)
+            else if (swModelDoc.GetType() != (int)swDocumentTypes_e.swDocASSEMBLY)
             {
                 state = 0;
             }
