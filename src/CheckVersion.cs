@@ -57,11 +57,11 @@ namespace RotatePart
             // registry.
             if (string.IsNullOrEmpty(latestVersion)) return;
             // Get the installed version
-            var installedVersionCheck = FindInstalledVersion(appName);
-            if (installedVersionCheck == null) return;
-            // Both versions are packed into single integers by GetVersionWithoutPatch before
+            var installedVersion = FindInstalledVersion(appName);
+            if (installedVersion == null) return;
+            // Both versions are packed into single integers by GetVersionNumber before
             // comparing.
-            if (GetVersionWithoutPatch(installedVersionCheck) < GetVersionWithoutPatch(latestVersion))
+            if (GetVersionNumber(installedVersion) < GetVersionNumber(latestVersion))
             {
                 Action onClickAction = () => { Process.Start("https://vendor.example/download"); };
                 HelperMethods.ShowToast(appName + " Update Available",
@@ -115,7 +115,7 @@ namespace RotatePart
         /// 20307 and "2.3.15" gives 20315. A patch of three or more digits becomes 99. The input
         /// needs at least three dot-separated parts, or indexing throws.
         /// </summary>
-        private static int GetVersionWithoutPatch(string version)
+        private static int GetVersionNumber(string version)
         {
             var splitVersion = version.Split(new[] { "." }, StringSplitOptions.None);
             var major = splitVersion[0].Replace("v", "");
