@@ -888,7 +888,6 @@ namespace RotatePart
             {
                 state = 0;
             }
-
             else if (swModelDoc.GetType() != (int)swDocumentTypes_e.swDocASSEMBLY)
             {
                 state = 0;
